@@ -1,8 +1,13 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Text;
+using System.Threading;
 using KNmSelteviaBD;
 using KNmSelteviaWCF;
 using Midas;
@@ -120,17 +125,14 @@ public class KNmSelteviaTests : IDisposable
         host = Programa.Abrir(puerto);
     }
 
+    // Mono da la conexion perdida como tiempo agotado, y tras un tiempo agotado EjecutarSQL no se
+    // reenvia: su reconexion se prueba en TiempoAgotado_.
     [Fact]
-    public void ConexionPerdida_EjecutarSQLYGetRecordsReconectanConElMismoLogin_GenericNo()
+    public void ConexionPerdida_GetRecordsReconectaConElMismoLogin_GenericNo()
     {
         Login();
         ReiniciarServidor();
         object salida;
-        string error;
-        Assert.Equal(0, seltevia.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error));
-        Assert.Equal(new object[] { "SELECT 1" }, (object[]) salida);
-
-        ReiniciarServidor();
         int leidos;
         object parametros = "p", dueño = null;
         Assert.IsType<object[]>(seltevia.AS_GetRecords("prv" + Guid.NewGuid().ToString("N"), -1, out leidos, 0, "", ref parametros, ref dueño));
@@ -139,6 +141,57 @@ public class KNmSelteviaTests : IDisposable
         ReiniciarServidor();
         var ex = Assert.Throws<COMException>(() => seltevia.Generic(new object[] { "a" }, out salida));
         Assert.Contains(Inactividad, ex.Message);
+    }
+
+    // Guarda lo que el servidor escribe de cada llamada, antes de atenderla, y demora 2 s
+    // las llamadas a 'operacion': más que el tiempo de 1 s que la prueba da al canal.
+    class Registro : StringWriter
+    {
+        public string operacion;
+        public override void WriteLine(string valor)
+        {
+            base.WriteLine(valor);
+            if (valor.StartsWith(operacion + "(")) Thread.Sleep(2000);
+        }
+        public override Encoding Encoding { get { return Encoding.UTF8; } }
+    }
+
+    [Fact]
+    public void TiempoAgotado_ApplyUpdatesYEjecutarSQLSeReconectanSinReenviarse()
+    {
+        Login();
+        var registro = new Registro();
+        var consola = Console.Out;
+        Console.SetOut(registro);
+        try
+        {
+            foreach (var operacion in new[] { "AS_ApplyUpdates", "EjecutarSQL" })
+            {
+                registro.operacion = operacion;
+                var canal = (IContextChannel) typeof(KNmSeltevia).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(seltevia);
+                canal.OperationTimeout = TimeSpan.FromSeconds(1);
+                Assert.Throws<COMException>(() =>
+                {
+                    int errores;
+                    object dueño = null, salida;
+                    string error;
+                    if (operacion == "EjecutarSQL") seltevia.EjecutarSQL(new object[] { "INSERT" }, out salida, out error);
+                    else seltevia.AS_ApplyUpdates("prv" + Guid.NewGuid().ToString("N"), new object[] { "fila" }, 0, out errores, ref dueño);
+                });
+                Thread.Sleep(2500);
+                Assert.Equal(1, registro.ToString().Split('\n').Count(linea => linea.StartsWith(operacion + "(")));
+            }
+            // Se reconecto con el mismo login: la llamada siguiente llega.
+            registro.operacion = "";
+            object datos;
+            string texto;
+            Assert.Equal(0, seltevia.EjecutarSQL(new object[] { "SELECT 1" }, out datos, out texto));
+            Assert.Equal(new object[] { "SELECT 1" }, (object[]) datos);
+        }
+        finally
+        {
+            Console.SetOut(consola);
+        }
     }
 
     [Fact]

@@ -47,8 +47,7 @@ namespace KNmSelteviaBD
             catch (TimeoutException tex)
             {
                 InicializaServer();
-                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return result == null ? DBNull.Value : result;
+                throw new COMException(tex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -462,11 +461,7 @@ namespace KNmSelteviaBD
             catch (TimeoutException ex)
             {
                 InicializaServer();
-                object[] pDataIN1 = (object[]) pDataIN;
-                object[] pDataOUT1;
-                var ret = com.EjecutarSQL(pDataIN1, out pDataOUT1, out pStError);
-                pDataOUT = pDataOUT1;
-                return ret;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
