@@ -20,8 +20,8 @@ namespace KNmSelteviaBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
         #endregion property
 
         #region Metodos
@@ -477,18 +477,18 @@ namespace KNmSelteviaBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            var wrp = new ServiceWrapper<IKNmSelteviaWCF>(valueA, valueB);
+            g_host = host;
+            g_port = port;
+            var wrp = new ServiceWrapper<IKNmSelteviaWCF>(host, port);
             com = wrp.Channel;
         }
 
@@ -524,7 +524,7 @@ namespace KNmSelteviaBD
     [Guid("3857B8D2-E543-4387-A630-F063F9E7E3F1")]
     public interface IKNmSeltevia
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

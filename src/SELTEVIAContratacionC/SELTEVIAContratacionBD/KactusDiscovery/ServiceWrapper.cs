@@ -7,15 +7,15 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
     // Crea el canal WCF hacia el servidor de aplicaciones:
-    // net.tcp://valueA:valueB/<nombre del contrato>, con sesiones y sin seguridad.
+    // net.tcp://host:port/<nombre del contrato>, con sesiones y sin seguridad.
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             var binding = new NetTcpBinding(SecurityMode.None);
-            var address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
+            var address = new EndpointAddress("net.tcp://" + host + ":" + port + "/" + typeof(T).Name);
             var factory = new ChannelFactory<T>(binding, address);
             OperationKnownTypesBehavior.Apply(factory.Endpoint);
             Channel = factory.CreateChannel();
