@@ -244,9 +244,8 @@ namespace KNmSelteviaBD
             try
             {
                 g_data_in = p_data_in;
-                object[] pDataIN = (object[]) p_data_in;
                 object[] pDataOUT;
-                int ret = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+                int ret = com.ProgramLogin((object[]) p_data_in, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
                 return ret;
             }
@@ -361,9 +360,8 @@ namespace KNmSelteviaBD
         {
             try
             {
-                object[] lArrPrograma = (object[]) pArrPrograma;
                 object[] pDataOUT2;
-                com.BuscarPathProgramaArreglo(lArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUT2);
+                com.BuscarPathProgramaArreglo((object[]) pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUT2);
                 pDataOUT = pDataOUT2;
             }
             catch (System.ServiceModel.FaultException e)
@@ -388,9 +386,7 @@ namespace KNmSelteviaBD
         {
             try
             {
-                object[] pArreDatos = (object[]) pDataIN;
-                int ret = com.GenerarRMT(pArreDatos);
-                return ret;
+                return com.GenerarRMT((object[]) pDataIN);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -414,8 +410,7 @@ namespace KNmSelteviaBD
         {
             try
             {
-                object[] pDataIN1 = (object[]) pDataIN;
-                com.AsignaEmpresa(pDataIN1);
+                com.AsignaEmpresa((object[]) pDataIN);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -439,9 +434,8 @@ namespace KNmSelteviaBD
         {
             try
             {
-                object[] pDataIN1 = (object[]) pDataIN;
                 object[] pDataOUT1;
-                var ret = com.EjecutarSQL(pDataIN1, out pDataOUT1, out pStError);
+                var ret = com.EjecutarSQL((object[]) pDataIN, out pDataOUT1, out pStError);
                 pDataOUT = pDataOUT1;
                 return ret;
             }
@@ -452,9 +446,8 @@ namespace KNmSelteviaBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                object[] pDataIN1 = (object[]) pDataIN;
                 object[] pDataOUT1;
-                var ret = com.EjecutarSQL(pDataIN1, out pDataOUT1, out pStError);
+                var ret = com.EjecutarSQL((object[]) pDataIN, out pDataOUT1, out pStError);
                 pDataOUT = pDataOUT1;
                 return ret;
             }
@@ -488,8 +481,7 @@ namespace KNmSelteviaBD
         {
             g_host = host;
             g_port = port;
-            var wrp = new ServiceWrapper<IKNmSelteviaWCF>(host, port);
-            com = wrp.Channel;
+            com = new ServiceWrapper<IKNmSelteviaWCF>(host, port).Channel;
         }
 
         
