@@ -285,9 +285,9 @@ namespace KNmSelteviaBD
             }
             try
             {
-                object[] pDataOUT1;
-                int ret = com.Generic(lArrObject, out pDataOUT1);
-                pDataOUT = pDataOUT1;
+                object[] lArrDataOUT;
+                int ret = com.Generic(lArrObject, out lArrDataOUT);
+                pDataOUT = lArrDataOUT;
                 return ret;
             }
             catch (System.ServiceModel.FaultException e)
@@ -360,9 +360,9 @@ namespace KNmSelteviaBD
         {
             try
             {
-                object[] pDataOUT2;
-                com.BuscarPathProgramaArreglo((object[]) pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUT2);
-                pDataOUT = pDataOUT2;
+                object[] lArrDataOUT;
+                com.BuscarPathProgramaArreglo((object[]) pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out lArrDataOUT);
+                pDataOUT = lArrDataOUT;
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -434,9 +434,9 @@ namespace KNmSelteviaBD
         {
             try
             {
-                object[] pDataOUT1;
-                var ret = com.EjecutarSQL((object[]) pDataIN, out pDataOUT1, out pStError);
-                pDataOUT = pDataOUT1;
+                object[] lArrDataOUT;
+                var ret = com.EjecutarSQL((object[]) pDataIN, out lArrDataOUT, out pStError);
+                pDataOUT = lArrDataOUT;
                 return ret;
             }
             catch (System.ServiceModel.FaultException e)
@@ -446,9 +446,9 @@ namespace KNmSelteviaBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                object[] pDataOUT1;
-                var ret = com.EjecutarSQL((object[]) pDataIN, out pDataOUT1, out pStError);
-                pDataOUT = pDataOUT1;
+                object[] lArrDataOUT;
+                var ret = com.EjecutarSQL((object[]) pDataIN, out lArrDataOUT, out pStError);
+                pDataOUT = lArrDataOUT;
                 return ret;
             }
             catch (TimeoutException ex)
